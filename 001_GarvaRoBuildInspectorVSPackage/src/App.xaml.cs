@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace GarvaRo.BuildInspectorVSPackage
+{
+    public partial class App : Application
+    {
+    }
+}

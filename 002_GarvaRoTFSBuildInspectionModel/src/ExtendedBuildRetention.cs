@@ -1,0 +1,13 @@
+namespace GarvaRo.TFSBuildInspectionModel
+{
+    /// <summary>
+    /// Refreshing and Unknown mark retention not yet loaded or undeterminable.
+    /// </summary>
+    public enum ExtendedBuildRetention
+    {
+        IsNotRetained,
+        IsRetained,
+        Refreshing,
+        Unknown,
+    }
+}

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Threading;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+
+namespace GarvaRo.TFSBuildInspectionModel
+{
+  /// <summary>
+  /// Raises CollectionChanged for each listener separately, on the thread that owns that listener,
+  /// so items can be added from background work.
+  /// </summary>
+  public class SafeObservableCollection<T> : ObservableCollection<T>, IList<T>, ICollection<T>, IEnumerable<T>
+  {
+    public override event NotifyCollectionChangedEventHandler CollectionChanged;
+    protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e)
+    {
+      var eventHandler = CollectionChanged;
+      if (eventHandler != null)
+      {
+        foreach (var handler in eventHandler.GetInvocationList())
+        {
+          var objSafeObservableCollection = handler.Target as DispatcherObject;
+          var objNotifySynchronization    = handler.Target as ISynchronizeInvoke;
+          if (objSafeObservableCollection != null)
+          {
+            var objDispatcher = objSafeObservableCollection.Dispatcher;
+            if (objDispatcher != null && !objDispatcher.CheckAccess())
+            {
+              // A queued listener gets Reset instead of e and must re-read the whole collection,
+              // because it may run after further changes.
+              objDispatcher.BeginInvoke( 
+                (Action) (() => ((NotifyCollectionChangedEventHandler) handler).Invoke(this, 
+                    new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))),
+                DispatcherPriority.DataBind);
+              continue;
+            }
+          }
+          else if (objNotifySynchronization != null && objNotifySynchronization.InvokeRequired)
+          {
+            // WinForms-style targets get the original arguments, queued asynchronously.
+            objNotifySynchronization.BeginInvoke(
+              (Action) (() => ((NotifyCollectionChangedEventHandler) handler).Invoke(this, e)), null);
+            continue;
+          }
+
+          ((NotifyCollectionChangedEventHandler) handler)(this, e);
+        }
+      }
+    }
+  }
+}
