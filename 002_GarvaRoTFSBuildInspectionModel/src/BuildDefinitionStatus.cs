@@ -11,5 +11,6 @@ namespace GarvaRo.TFSBuildInspectionModel
         Failed,
         Refreshing,
         Unknown,
+        Excluded,
     }
 }

@@ -10,5 +10,6 @@ namespace GarvaRo.TFSBuildInspectionModel
         Schedule,
         Refreshing,
         Unknown,
+        Excluded,
     }
 }

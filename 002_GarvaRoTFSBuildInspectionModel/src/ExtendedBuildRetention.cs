@@ -9,5 +9,6 @@ namespace GarvaRo.TFSBuildInspectionModel
         IsRetained,
         Refreshing,
         Unknown,
+        Excluded,
     }
 }

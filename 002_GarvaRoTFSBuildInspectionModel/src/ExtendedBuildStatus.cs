@@ -15,5 +15,6 @@ namespace GarvaRo.TFSBuildInspectionModel
         Deleted,
         Refreshing,
         Unknown,
+        Excluded,
     }
 }

@@ -9,5 +9,6 @@ namespace GarvaRo.TFSBuildInspectionModel
         Integrated,
         Refreshing,
         Unknown,
+        Excluded,
     }
 }

@@ -9,5 +9,6 @@ namespace GarvaRo.TFSBuildInspectionModel
         Updated,
         Refreshing,
         Unknown,
+        Excluded,
     }
 }
