@@ -14,11 +14,8 @@ using System.Runtime.Remoting;
 using Microsoft.VisualStudio;
 using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
-using Microsoft.VisualStudio.TeamFoundation.Build.Client;
 using Microsoft.TeamFoundation.Client;
-using Microsoft.VisualStudio.TeamFoundation.Client;
 using GarvaRo.TFSBuildInspectionModel;
-using Microsoft.VisualStudio.Shell.Design;
 
 namespace GarvaRo.BuildInspectorVSPackage
 {
@@ -39,12 +36,12 @@ namespace GarvaRo.BuildInspectorVSPackage
             if ((string)parameter == "LatestBuildRetention")
                 switch ((ExtendedBuildRetention)value)
                 {
-                    // Retrieving always maps to the refreshing icon and Unknown to the warning
+                    // Refreshing always maps to the refreshing icon and Unknown to the warning
                     // icon, in every branch.
-                    case ExtendedBuildRetention.Retention:
+                    case ExtendedBuildRetention.IsRetained:
                         return ToBitMapImage(Images.Resource1.Retention);
 
-                    case ExtendedBuildRetention.Retrieving:
+                    case ExtendedBuildRetention.Refreshing:
                         return ToBitMapImage(Images.Resource1.Refreshing);
 
                     case ExtendedBuildRetention.Unknown:
@@ -54,15 +51,15 @@ namespace GarvaRo.BuildInspectorVSPackage
             else if ((string)parameter == "LatestBuildReason")
                 switch ((ExtendedBuildReason)value)
                 {
-                    // Only Batched and Scheduled have their own icons. Every other reason outside
-                    // Retrieving and Unknown returns null.
-                    case ExtendedBuildReason.Batched:
+                    // Only BatchedCI and Schedule have their own icons. Every other reason outside
+                    // Refreshing and Unknown returns null.
+                    case ExtendedBuildReason.BatchedCI:
                         return ToBitMapImage(Images.Resource1.BatchedCI);
 
-                    case ExtendedBuildReason.Scheduled:
+                    case ExtendedBuildReason.Schedule:
                         return ToBitMapImage(Images.Resource1.Scheduled);
 
-                    case ExtendedBuildReason.Retrieving:
+                    case ExtendedBuildReason.Refreshing:
                         return ToBitMapImage(Images.Resource1.Refreshing);
 
                     case ExtendedBuildReason.Unknown:
@@ -76,10 +73,10 @@ namespace GarvaRo.BuildInspectorVSPackage
                     case UpdateStatus.Updated:
                         return ToBitMapImage(Images.Resource1.GetLatest);
 
-                    case UpdateStatus.NotUpdated:
+                    case UpdateStatus.Outdated:
                         return ToBitMapImage(Images.Resource1.NotGetLatest);
 
-                    case UpdateStatus.Retrieving:
+                    case UpdateStatus.Refreshing:
                         return ToBitMapImage(Images.Resource1.Refreshing);
 
                     case UpdateStatus.Unknown:
@@ -111,7 +108,7 @@ namespace GarvaRo.BuildInspectorVSPackage
                     case ExtendedBuildStatus.Succeeded:
                         return ToBitMapImage(Images.Resource1.Succeeded);
 
-                    case ExtendedBuildStatus.Retrieving:
+                    case ExtendedBuildStatus.Refreshing:
                         return ToBitMapImage(Images.Resource1.Refreshing);
 
                     case ExtendedBuildStatus.Unknown:
@@ -143,7 +140,7 @@ namespace GarvaRo.BuildInspectorVSPackage
                         case ExtendedBuildStatus.Succeeded:
                             return ToBitMapImage(Images.Resource1.Succeeded);
 
-                        case ExtendedBuildStatus.Retrieving:
+                        case ExtendedBuildStatus.Refreshing:
                             return ToBitMapImage(Images.Resource1.Refreshing);
 
                         case ExtendedBuildStatus.Unknown:
@@ -156,9 +153,9 @@ namespace GarvaRo.BuildInspectorVSPackage
                 {
                     case UpdateStatus.Updated:
                         return ToBitMapImage(Images.Resource1.GetLatest);
-                    case UpdateStatus.NotUpdated:
+                    case UpdateStatus.Outdated:
                         return ToBitMapImage(Images.Resource1.NotGetLatest);
-                    case UpdateStatus.Retrieving:
+                    case UpdateStatus.Refreshing:
                         return ToBitMapImage(Images.Resource1.Refreshing);
                     case UpdateStatus.Unknown:
                         return ToBitMapImage(Images.Resource1.warning);
@@ -169,11 +166,11 @@ namespace GarvaRo.BuildInspectorVSPackage
                 switch ((IntegrationStatus)value)
                 {
                     // Only Integrated has its own icon. Any other integration value outside
-                    // Retrieving and Unknown returns null.
+                    // Refreshing and Unknown returns null.
                     case IntegrationStatus.Integrated:
                         return ToBitMapImage(Images.Resource1.Integrated);
 
-                    case IntegrationStatus.Retrieving:
+                    case IntegrationStatus.Refreshing:
                         return ToBitMapImage(Images.Resource1.Refreshing);
 
                     case IntegrationStatus.Unknown:
@@ -184,21 +181,21 @@ namespace GarvaRo.BuildInspectorVSPackage
             else if ((string)parameter == "Status")
                 switch ((BuildDefinitionStatus)value)
                 {
-                    // Build definition status has its own enum with DoQueue and DoDelete, separate
+                    // Build definition status has its own enum with OkButQueue and OkIfDelete, separate
                     // from ExtendedBuildStatus.
-                    case BuildDefinitionStatus.Succeeded:
+                    case BuildDefinitionStatus.Ok:
                         return ToBitMapImage(Images.Resource1.Succeeded);
 
-                    case BuildDefinitionStatus.DoQueue:
+                    case BuildDefinitionStatus.OkButQueue:
                         return ToBitMapImage(Images.Resource1.DoQueue);
 
-                    case BuildDefinitionStatus.DoDelete:
+                    case BuildDefinitionStatus.OkIfDelete:
                         return ToBitMapImage(Images.Resource1.DoDelete);
 
                     case BuildDefinitionStatus.Failed:
                         return ToBitMapImage(Images.Resource1.Failed);
 
-                    case BuildDefinitionStatus.Retrieving:
+                    case BuildDefinitionStatus.Refreshing:
                         return ToBitMapImage(Images.Resource1.Refreshing);
 
                     case BuildDefinitionStatus.Unknown:

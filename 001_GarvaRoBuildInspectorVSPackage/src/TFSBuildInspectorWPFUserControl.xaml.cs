@@ -21,8 +21,10 @@ using System.ComponentModel.Composition.Primitives;
 using GarvaRo.VisualStudio;
 
 using System.IO;
+using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.VisualStudio;
+using System.Windows.Media;
 using System.Windows.Threading;
 namespace GarvaRo.BuildInspectorVSPackage
 {
@@ -42,6 +44,10 @@ namespace GarvaRo.BuildInspectorVSPackage
         public BuildDefinitionCollection BDC = null;
         private BuildAgentCollection BAC = null;
         public dynamic alaki;
+        /// <summary>
+        /// The tool window's selection tracking, set by the window once its frame exists.
+        /// </summary>
+        public ITrackSelection TrackSelection;
         #endregion
 
         #region Constructor
@@ -182,6 +188,12 @@ namespace GarvaRo.BuildInspectorVSPackage
                 // timer tick or manual refresh.
                 this.BDC.AsyncRefresh();
                 this.BAC.TeamProjectCollectionUrl = uri;
+                // The adapter's actions work on the same collection; without an adapter the
+                // window still lists the builds.
+                if (this.VisualStudioAdapter != null)
+                {
+                    this.VisualStudioAdapter.TeamProjectCollectionUrl = uri;
+                }
             }
         }
 
@@ -238,7 +250,15 @@ namespace GarvaRo.BuildInspectorVSPackage
 
         private void propertiesMenuItem_Click(object sender, RoutedEventArgs e)
         {
-
+            BuildDefinitionRow datarow = this.dataGrid1.CurrentItem as BuildDefinitionRow;
+            if (datarow != null)
+            {
+                // The Properties window shows the objects that the window's selection holds.
+                SelectionContainer selection = new SelectionContainer();
+                selection.SelectableObjects = selection.SelectedObjects = new object[] { datarow };
+                this.TrackSelection.OnSelectChange(selection);
+                ((EnvDTE.DTE)ServiceProvider.GlobalProvider.GetService(typeof(EnvDTE.DTE).GUID)).ExecuteCommand("View.PropertiesWindow");
+            }
         }
 
         private void RefreshMenuItem_Click(object sender, RoutedEventArgs e)
@@ -255,17 +275,35 @@ namespace GarvaRo.BuildInspectorVSPackage
 
         private void selectallMenuItem_Click(object sender, RoutedEventArgs e)
         {
-
+            this.dataGrid1.SelectAll();
         }
 
         private void collapsAllMenuItem_Click(object sender, RoutedEventArgs e)
         {
-
+            this.SetGroupsExpanded(this.dataGrid1, false);
         }
 
         private void expandAllMenuItem_Click(object sender, RoutedEventArgs e)
         {
+            this.SetGroupsExpanded(this.dataGrid1, true);
+        }
 
+        /// <summary>
+        /// Every group of the grid is an Expander (see the GroupStyle); a collapsed group keeps its
+        /// inner groups in the visual tree, so they are reached too.
+        /// </summary>
+        private void SetGroupsExpanded(DependencyObject parent, bool isExpanded)
+        {
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+                Expander expander = child as Expander;
+                if (expander != null)
+                {
+                    expander.IsExpanded = isExpanded;
+                }
+                this.SetGroupsExpanded(child, isExpanded);
+            }
         }
 
         private void excludeMenuItem_Click(object sender, RoutedEventArgs e)
@@ -370,19 +408,19 @@ namespace GarvaRo.BuildInspectorVSPackage
             BuildDefinitionRow datarow = image.DataContext as BuildDefinitionRow;
             switch (datarow.Status)
             {
-                case BuildDefinitionStatus.Succeeded:
+                case BuildDefinitionStatus.Ok:
                     image.ToolTip = "Succeeded";
                     break;
-                case BuildDefinitionStatus.SucceededAndNeedToQueueNewBuild:
+                case BuildDefinitionStatus.OkButQueue:
                     image.ToolTip = "Succeeded but needed to queue new build";
                     break;
-                case BuildDefinitionStatus.SucceededButFailedBuildCanBeDeleted:
+                case BuildDefinitionStatus.OkIfDelete:
                     image.ToolTip = "Succeeded but another build of the same source codes is failed and could be deleted";
                     break;
                 case BuildDefinitionStatus.Failed:
                     image.ToolTip = "Failed";
                     break;
-                case BuildDefinitionStatus.Loading:
+                case BuildDefinitionStatus.Refreshing:
                     image.ToolTip = "loading...";
                     break;
                 case BuildDefinitionStatus.Excluded:
@@ -400,10 +438,10 @@ namespace GarvaRo.BuildInspectorVSPackage
             BuildDefinitionRow datarow = image.DataContext as BuildDefinitionRow;
             switch (datarow.LatestBuildRetention)
             {
-                case ExtendedBuildRetention.KeepForever:
+                case ExtendedBuildRetention.IsRetained:
                     image.ToolTip = "Keep forever";
                     break;
-                case ExtendedBuildRetention.KeepForeverFlagNotLoaded:
+                case ExtendedBuildRetention.Refreshing:
                     image.ToolTip = "loading...";
                     break;
                 case ExtendedBuildRetention.Excluded:
@@ -427,7 +465,7 @@ namespace GarvaRo.BuildInspectorVSPackage
                 case ExtendedBuildReason.Schedule:
                     image.ToolTip = "Schedule";
                     break;
-                case ExtendedBuildReason.BuildReasonNotLoaded:
+                case ExtendedBuildReason.Refreshing:
                     image.ToolTip = "loading...";
                     break;
                 case ExtendedBuildReason.Excluded:
@@ -445,37 +483,37 @@ namespace GarvaRo.BuildInspectorVSPackage
             BuildDefinitionRow datarow = image.DataContext as BuildDefinitionRow;
             switch (datarow.LatestBuildStatus)
             {
-                case ExtendedBuildStatus._1Deleted:
+                case ExtendedBuildStatus.Deleted:
                     image.ToolTip = "the latest Build is Deleted";
                     break;
 
-                case ExtendedBuildStatus._2Failed:
+                case ExtendedBuildStatus.Failed:
                     // Finished states add the finish time to the tooltip, for example "Failed at "
                     // followed by the time.
                     image.ToolTip = "Failed at " + datarow.LatestBuildFinishTime;
                     break;
 
-                case ExtendedBuildStatus._3InProgress:
+                case ExtendedBuildStatus.InProgress:
                     image.ToolTip = "InProgress";
                     break;
 
-                case ExtendedBuildStatus._4NotStarted:
+                case ExtendedBuildStatus.NotStarted:
                     image.ToolTip = "NotStarted";
                     break;
 
-                case ExtendedBuildStatus._5PartiallySucceeded:
+                case ExtendedBuildStatus.PartiallySucceeded:
                     image.ToolTip = "PartiallySucceeded at " + datarow.LatestBuildFinishTime;
                     break;
 
-                case ExtendedBuildStatus._6Stopped:
+                case ExtendedBuildStatus.Stopped:
                     image.ToolTip = "Stopped at " + datarow.LatestBuildFinishTime;
                     break;
 
-                case ExtendedBuildStatus._7Succeeded:
+                case ExtendedBuildStatus.Succeeded:
                     image.ToolTip = "Succeeded at " + datarow.LatestBuildFinishTime;
                     break;
 
-                case ExtendedBuildStatus.StatusNotLoaded:
+                case ExtendedBuildStatus.Refreshing:
                     image.ToolTip = "loading...";
                     break;
 
@@ -495,10 +533,10 @@ namespace GarvaRo.BuildInspectorVSPackage
             BuildDefinitionRow datarow = image.DataContext as BuildDefinitionRow;
             switch (datarow.LatestBuildIsUpdated)
             {
-                case UpdateStatus.Yes:
+                case UpdateStatus.Updated:
                     image.ToolTip = "Latest Source is built";
                     break;
-                case UpdateStatus.No:
+                case UpdateStatus.Outdated:
                     image.ToolTip = "Sources are changed after the latest build. It needs to queue another build.";
                     break;
                 case UpdateStatus.Excluded:
@@ -517,13 +555,13 @@ namespace GarvaRo.BuildInspectorVSPackage
             BuildDefinitionRow datarow = image.DataContext as BuildDefinitionRow;
             switch (datarow.LatestGoodBuildIsUpdated)
             {
-                case UpdateStatus.Yes:
+                case UpdateStatus.Updated:
                     image.ToolTip = "Latest Source is built successfully";
                     break;
-                case UpdateStatus.No:
+                case UpdateStatus.Outdated:
                     image.ToolTip = "Sources are changed after the latest Good build. It needs to queue another build.";
                     break;
-                case UpdateStatus.Loading:
+                case UpdateStatus.Refreshing:
                     image.ToolTip = "loading...";
                     break;
                 case UpdateStatus.Excluded:
@@ -541,13 +579,13 @@ namespace GarvaRo.BuildInspectorVSPackage
             BuildDefinitionRow datarow = image.DataContext as BuildDefinitionRow;
             switch (datarow.LatestGoodBuildIsIntegrated)
             {
-                case IntegrationStatus.Yes:
+                case IntegrationStatus.Integrated:
                     image.ToolTip = "is integrated with other related builds";
                     break;
-                case IntegrationStatus.No:
+                case IntegrationStatus.NotIntegrated:
                     image.ToolTip = "is not integrated with other related builds";
                     break;
-                case IntegrationStatus.Loading:
+                case IntegrationStatus.Refreshing:
                     image.ToolTip = "loading...";
                     break;
                 case IntegrationStatus.Excluded:
@@ -565,37 +603,37 @@ namespace GarvaRo.BuildInspectorVSPackage
             BuildDefinitionRow datarow = image.DataContext as BuildDefinitionRow;
             switch (datarow.CurrentBuildStatus)
             {
-                case ExtendedBuildStatus._1Deleted:
+                case ExtendedBuildStatus.Deleted:
                     image.ToolTip = "Deleted";
                     break;
               
-                case ExtendedBuildStatus._2Failed:
+                case ExtendedBuildStatus.Failed:
                     image.ToolTip = "Failed";
                     break;
                 
-                case ExtendedBuildStatus._3InProgress:
+                case ExtendedBuildStatus.InProgress:
                     // The in-progress and not-started cases read datarow.QueuedBuild, so these
                     // states expect a queued build on the row.
                     image.ToolTip = "InProgress since "+datarow.QueuedBuild.Build.StartTime;
                     break;
                 
-                case ExtendedBuildStatus._4NotStarted:
+                case ExtendedBuildStatus.NotStarted:
                     image.ToolTip = "Waiting for agent since" + datarow.QueuedBuild.QueueTime;
                     break;
                 
-                case ExtendedBuildStatus._5PartiallySucceeded:
+                case ExtendedBuildStatus.PartiallySucceeded:
                     image.ToolTip = "PartiallySucceeded";
                     break;
                
-                case ExtendedBuildStatus._6Stopped:
+                case ExtendedBuildStatus.Stopped:
                     image.ToolTip = "Stopped";
                     break;
 
-                case ExtendedBuildStatus._7Succeeded:
+                case ExtendedBuildStatus.Succeeded:
                     image.ToolTip = "Succeeded";
                     break;
 
-                case ExtendedBuildStatus.StatusNotLoaded:
+                case ExtendedBuildStatus.Refreshing:
                     image.ToolTip = "loading...";
                     break;
 

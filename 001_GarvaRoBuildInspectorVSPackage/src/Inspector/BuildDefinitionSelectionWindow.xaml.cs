@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using GarvaRo.TFSBuildInspectionModel;
@@ -28,6 +30,21 @@ namespace GarvaRo.BuildInspectorVSPackage.Inspector
             collview.SortDescriptions.Add(new SortDescription("Line", ListSortDirection.Ascending));
             collview.SortDescriptions.Add(new SortDescription("Name", ListSortDirection.Ascending));
             dataGrid1.ItemsSource = collview;
+        }
+
+        private void excludeButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.BDC.Exclude(dataGrid1.SelectedItems.Cast<BuildDefinitionRow>().ToList());
+        }
+
+        /// <summary>
+        /// Included rows are Refreshing until the refresh started here reaches them.
+        /// </summary>
+        private void includeButton_Click(object sender, RoutedEventArgs e)
+        {
+            List<BuildDefinitionRow> selectedRows = dataGrid1.SelectedItems.Cast<BuildDefinitionRow>().ToList();
+            this.BDC.Include(selectedRows);
+            this.BDC.AsyncRefresh(selectedRows);
         }
     }
 }
