@@ -94,7 +94,11 @@ namespace GarvaRo.TFSBuildInspectionModel
         /// </summary>
         public void Refresh()
         {
-            if (!Visible) return;
+            if (!Visible)
+            {
+                IsDirty = false;
+                return;
+            }
             IBuildDetail latestBuild = null;
             IBuildDetail latestGoodBuild = null;
             bool latestBuildFailed = false;
