@@ -127,11 +127,11 @@ namespace GarvaRo.BuildInspector.Tests
             library.AddBuild("Library_1", BuildStatus.Succeeded, 1, 30);
             library.AddBuild("Library_2", BuildStatus.Succeeded, 2, 20);
             BuildDefinition current = collection.AddDefinition("P", "Current.CI");
-            AddAncestors(current.AddBuild("Current_1", BuildStatus.Succeeded, 2, 10), "Library_2");
+            current.AddBuild("Current_1", BuildStatus.Succeeded, 2, 10).AddInformationNode("BuildAncestorInfo", "BuildAncestorInfo:Library_2");
             BuildDefinition behind = collection.AddDefinition("P", "Behind.CI");
-            AddAncestors(behind.AddBuild("Behind_1", BuildStatus.Succeeded, 2, 10), "Library_2, Library_1");
+            behind.AddBuild("Behind_1", BuildStatus.Succeeded, 2, 10).AddInformationNode("BuildAncestorInfo", "BuildAncestorInfo:Library_2, Library_1");
             BuildDefinition missing = collection.AddDefinition("P", "Missing.CI");
-            AddAncestors(missing.AddBuild("Missing_1", BuildStatus.Succeeded, 2, 10), "Elsewhere_9");
+            missing.AddBuild("Missing_1", BuildStatus.Succeeded, 2, 10).AddInformationNode("BuildAncestorInfo", "BuildAncestorInfo:Elsewhere_9");
             BuildDefinitionCollection bdc = StandInServer.Open(collection);
 
             bdc.AsyncRefresh();
@@ -230,14 +230,6 @@ namespace GarvaRo.BuildInspector.Tests
             Assert.Equal(ExtendedBuildStatus.None, rows["Idle.CI"].CurrentBuildStatus);
             Assert.Equal(5, bdc.AllBuildInQueue.Length);
             Assert.Equal(version == BuildServerVersion.V3 ? 0 : 5, bdc.Agents.Count(a => a == controller));
-        }
-
-        private static void AddAncestors(BuildDetail build, string ancestors)
-        {
-            BuildInformationNode node = new BuildInformationNode();
-            node.Fields["Name"] = "BuildAncestorInfo";
-            node.Fields["Message"] = "BuildAncestorInfo:" + ancestors;
-            build.Information.Nodes.Add(node);
         }
     }
 }

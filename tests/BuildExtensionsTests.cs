@@ -11,8 +11,8 @@ namespace GarvaRo.BuildInspector.Tests
         {
             var collection = StandInServer.NewCollection("P");
             BuildDetail build = collection.AddDefinition("P", "A.CI").AddBuild("A_1", BuildStatus.Succeeded, 1, 10);
-            build.Information.Nodes.Add(Node("BuildAncestorInfo", "BuildAncestorInfo:Lib_1,Core_2"));
-            build.Information.Nodes.Add(Node("TotalNumberOfWarnings", "TotalNumberOfWarnings:12"));
+            build.AddInformationNode("BuildAncestorInfo", "BuildAncestorInfo:Lib_1,Core_2");
+            build.AddInformationNode("TotalNumberOfWarnings", "TotalNumberOfWarnings:12");
             build.Information.Nodes.Add(new BuildInformationNode());
 
             BuildCustomInfo info = build.GetBuildCustomInfo();
@@ -57,14 +57,6 @@ namespace GarvaRo.BuildInspector.Tests
             retried.Status = BuildStatus.Succeeded;
 
             Assert.Same(retried, definition.GetLatestGoodBuild());
-        }
-
-        private static BuildInformationNode Node(string name, string message)
-        {
-            BuildInformationNode node = new BuildInformationNode();
-            node.Fields["Name"] = name;
-            node.Fields["Message"] = message;
-            return node;
         }
     }
 }

@@ -40,6 +40,14 @@ namespace GarvaRo.BuildInspector.Tests
             return build;
         }
 
+        public static void AddInformationNode(this BuildDetail build, string name, string message)
+        {
+            BuildInformationNode node = new BuildInformationNode();
+            node.Fields["Name"] = name;
+            node.Fields["Message"] = message;
+            build.Information.Nodes.Add(node);
+        }
+
         public static BuildDefinitionCollection Open(TfsTeamProjectCollection collection)
         {
             return new BuildDefinitionCollection { TeamProjectCollectionUrl = collection.Uri };
