@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using Fasterflect;
@@ -12,9 +13,9 @@ namespace GarvaRo.BuildInspectorVSPackage
     {
         /// <summary>
         /// Caches the tree node found for each row, so later calls skip the refresh and search;
-        /// entries are never removed.
+        /// entries are never removed. The refresh callback writes to it from another thread.
         /// </summary>
-        static Dictionary<BuildDefinitionRow, BaseHierarchyNode> RowUIMap = new Dictionary<BuildDefinitionRow, BaseHierarchyNode>();
+        static ConcurrentDictionary<BuildDefinitionRow, BaseHierarchyNode> RowUIMap = new ConcurrentDictionary<BuildDefinitionRow, BaseHierarchyNode>();
  
 
         /// <summary>
@@ -27,16 +28,15 @@ namespace GarvaRo.BuildInspectorVSPackage
             var MethodName = (ar.AsyncState as List<object>)[2] as string;
             var refreshedNode = ((ar.AsyncState as List<object>)[0] as BaseHierarchyNode);
             List<BaseHierarchyNode> data = refreshedNode.GetChildNodesRecursively<BaseHierarchyNode>();
-            // Takes the first node whose name starts with the definition name, so a definition
-            // whose name is a prefix of another's may match that other one.
-            BaseHierarchyNode selectedNode = data.Where((Microsoft.TeamFoundation.Common.BaseHierarchyNode z1) => (object)z1 != null && z1.Name.StartsWith(row.BuildDefinitionName)).FirstOrDefault();
+            // Takes the first node named exactly as the definition.
+            BaseHierarchyNode selectedNode = data.Where((Microsoft.TeamFoundation.Common.BaseHierarchyNode z1) => (object)z1 != null && z1.Name == row.BuildDefinitionName).FirstOrDefault();
             if (selectedNode != null)
             {
-                // The synchronous search in InvokeAction may already have added this row, and Add
-                // throws on a duplicate key.
+                // The synchronous search in InvokeAction may already have added this row; the
+                // node added first is kept.
                 if (!RowUIMap.ContainsKey(row))
                 {
-                    RowUIMap.Add(row, selectedNode);
+                    RowUIMap.TryAdd(row, selectedNode);
                 }
                 if (MethodName == "Select")
                 {
@@ -83,10 +83,10 @@ namespace GarvaRo.BuildInspectorVSPackage
                     // selecting it.
                     var res = packageTeamExplorerRootNode.BeginRefresh(new System.AsyncCallback(RefreshCallBack), new List<object>() { packageTeamExplorerTeamProjectNode, row, MethodName }); 
                     List<BaseHierarchyNode> data = packageTeamExplorerRootNode.GetChildNodesRecursively<BaseHierarchyNode>();
-                    BaseHierarchyNode selectedNode = data.Where(z1 => (object)z1 != null && z1.Name.StartsWith(row.BuildDefinitionName)).FirstOrDefault();
+                    BaseHierarchyNode selectedNode = data.Where(z1 => (object)z1 != null && z1.Name == row.BuildDefinitionName).FirstOrDefault();
                     if (selectedNode != null)
                     {
-                        RowUIMap.Add(row, selectedNode);
+                        RowUIMap.TryAdd(row, selectedNode);
                     }
                     return selectedNode;
                 }

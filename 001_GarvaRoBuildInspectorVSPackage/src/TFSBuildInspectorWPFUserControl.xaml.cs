@@ -86,7 +86,7 @@ namespace GarvaRo.BuildInspectorVSPackage
                 // The adapter is picked by matching its metadata Version to the host's DTE
                 // version, so only an adapter built for the running Visual Studio is used. If none
                 // matches, First throws, the catch below logs it, and VisualStudioAdapter stays
-                // null, so every menu action that calls it will fail.
+                // null, so every menu action that calls it does nothing.
                 this.VisualStudioAdapter = this.Adapters.Where(c => c.Metadata.Version == version).
                     First().Value;
                 
@@ -215,7 +215,7 @@ namespace GarvaRo.BuildInspectorVSPackage
         private void findInTeamExplorerMenuItem_Click(object sender, RoutedEventArgs e)
         {
             BuildDefinitionRow datarow = this.dataGrid1.CurrentItem as BuildDefinitionRow;
-            if (datarow != null)
+            if (datarow != null && this.VisualStudioAdapter != null)
             {
                 this.VisualStudioAdapter.FindInTeamExplorer(datarow.TeamProject, datarow.BuildDefinitionName);
             }
@@ -224,7 +224,7 @@ namespace GarvaRo.BuildInspectorVSPackage
         private void openBuildExplorerMenuItem_Click(object sender, RoutedEventArgs e)
         {
             BuildDefinitionRow datarow = this.dataGrid1.CurrentItem as BuildDefinitionRow;
-            if (datarow != null)
+            if (datarow != null && this.VisualStudioAdapter != null)
             {
                 this.VisualStudioAdapter.OpenBuildExplorer(datarow.TeamProject, datarow.BuildDefinitionName);
             }
@@ -233,7 +233,7 @@ namespace GarvaRo.BuildInspectorVSPackage
         private void editBuildDefinitionMenuItem_Click(object sender, RoutedEventArgs e)
         {
             BuildDefinitionRow datarow = this.dataGrid1.CurrentItem as BuildDefinitionRow;
-            if (datarow != null)
+            if (datarow != null && this.VisualStudioAdapter != null)
             {
                 this.VisualStudioAdapter.EditBuildDefinition(datarow.BuildDefinitionUri);
             }
@@ -242,7 +242,7 @@ namespace GarvaRo.BuildInspectorVSPackage
         private void queueNewBuildMenuItem_Click(object sender, RoutedEventArgs e)
         {
             BuildDefinitionRow datarow = this.dataGrid1.CurrentItem as BuildDefinitionRow;
-            if (datarow != null)
+            if (datarow != null && this.VisualStudioAdapter != null)
             {
                 this.VisualStudioAdapter.QueueNewBuild(datarow.BuildDefinitionUri);
             }
@@ -322,9 +322,8 @@ namespace GarvaRo.BuildInspectorVSPackage
         private void openLatestBuildDetailMenuItem_Click(object sender, RoutedEventArgs e)
         {
             BuildDefinitionRow datarow = this.dataGrid1.CurrentItem as BuildDefinitionRow;
-            // The latest build detail opens only when a drop location is set, so rows without a
-            // drop location do nothing.
-            if (datarow != null && !string.IsNullOrEmpty(datarow.LatestBuildDropLocation))
+            // The latest build detail opens whenever the row has a latest build.
+            if (datarow != null && datarow.LatestBuildUri != null && this.VisualStudioAdapter != null)
             {
                 this.VisualStudioAdapter.OpenBuildDetail(datarow.LatestBuildUri);
             }
@@ -374,7 +373,7 @@ namespace GarvaRo.BuildInspectorVSPackage
                 IQueuedBuild q = this.BDC.AllBuildInQueue.Where(q2 => q2.BuildDefinition.Uri == datarow.BuildDefinitionUri).FirstOrDefault();
                 // Details are opened only for a build in progress, because the build object is
                 // used only in that state.
-                if (q != null && q.Status == QueueStatus.InProgress)
+                if (q != null && q.Status == QueueStatus.InProgress && this.VisualStudioAdapter != null)
                 {
                     this.VisualStudioAdapter.OpenBuildDetail(q.Build.Uri);
                 }
@@ -383,7 +382,10 @@ namespace GarvaRo.BuildInspectorVSPackage
 
         private void ManageControllerButton_Click(object sender, RoutedEventArgs e)
         {
-            this.VisualStudioAdapter.ShowControllerManager();
+            if (this.VisualStudioAdapter != null)
+            {
+                this.VisualStudioAdapter.ShowControllerManager();
+            }
         }
 
         private void RefreshAllAgentsButton_Click(object sender, RoutedEventArgs e)
