@@ -1,5 +1,9 @@
+using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using GarvaRo.TFSBuildInspectionModel;
 using Microsoft.TeamFoundation.Build.Client;
 using Microsoft.TeamFoundation.VersionControl.Client;
@@ -143,6 +147,13 @@ namespace GarvaRo.BuildInspector.Tests
             Assert.Equal(IntegrationStatus.NotIntegrated, rows["Missing.CI"].LatestGoodBuildIsIntegrated);
         }
 
+        /// <summary>A busy UI thread: what is posted to it waits until the test runs it.</summary>
+        class BusyContext : SynchronizationContext
+        {
+            public readonly List<Action> Posted = new List<Action>();
+            public override void Post(SendOrPostCallback d, object state) { lock (Posted) Posted.Add(() => d(state)); }
+        }
+
         [Fact]
         public void Refresh_of_selected_rows_touches_only_those_rows()
         {
@@ -152,13 +163,55 @@ namespace GarvaRo.BuildInspector.Tests
             BuildDefinitionCollection bdc = StandInServer.Open(collection);
             BuildDefinitionRow a = bdc.Single(r => r.Name == "A.CI");
             BuildDefinitionRow b = bdc.Single(r => r.Name == "B.CI");
+            BusyContext ui = new BusyContext();
+            SynchronizationContext previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(ui);
+            try
+            {
+                bdc.AsyncRefresh(new List<BuildDefinitionRow> { a });
+                StandInServer.WaitForRefresh(a);
 
-            bdc.AsyncRefresh(new List<BuildDefinitionRow> { a });
-            StandInServer.WaitForRefresh(a);
+                Assert.Equal(BuildDefinitionStatus.Failed, a.Status);
+                Assert.Equal(BuildDefinitionStatus.Refreshing, b.Status);
+                Assert.Equal(ExtendedBuildStatus.Refreshing, b.LatestBuildStatus);
 
-            Assert.Equal(BuildDefinitionStatus.Failed, a.Status);
-            Assert.Equal(BuildDefinitionStatus.Refreshing, b.Status);
-            Assert.Equal(ExtendedBuildStatus.Refreshing, b.LatestBuildStatus);
+                // The pass has found the stack empty, and its completion waits on the UI thread.
+                Assert.True(SpinWait.SpinUntil(() => { lock (ui.Posted) return ui.Posted.Count == 1; }, 10000));
+                bdc.AsyncRefresh(new List<BuildDefinitionRow> { b });
+                ui.Posted[0]();
+                StandInServer.WaitForRefresh(b);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previous);
+            }
+            Assert.Equal(BuildDefinitionStatus.Failed, b.Status);
+        }
+
+        class WinFormsListener : ISynchronizeInvoke
+        {
+            public readonly List<Action> Queued = new List<Action>();
+            public readonly List<NotifyCollectionChangedEventArgs> Received = new List<NotifyCollectionChangedEventArgs>();
+            public bool InvokeRequired { get { return true; } }
+            public IAsyncResult BeginInvoke(Delegate method, object[] args) { Queued.Add(() => method.DynamicInvoke(args)); return null; }
+            public object EndInvoke(IAsyncResult result) { return null; }
+            public object Invoke(Delegate method, object[] args) { return method.DynamicInvoke(args); }
+            public void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e) { Received.Add(e); }
+        }
+
+        [Fact]
+        public void A_queued_WinForms_style_listener_gets_Reset_as_later_changes_may_come_first()
+        {
+            SafeObservableCollection<string> items = new SafeObservableCollection<string>();
+            WinFormsListener listener = new WinFormsListener();
+            items.CollectionChanged += listener.OnCollectionChanged;
+
+            items.Add("a");
+            items.RemoveAt(0);
+            listener.Queued.ForEach(call => call());
+
+            Assert.Equal(2, listener.Received.Count);
+            Assert.All(listener.Received, e => Assert.Equal(NotifyCollectionChangedAction.Reset, e.Action));
         }
 
         [Fact]

@@ -161,10 +161,14 @@ namespace GarvaRo.TFSBuildInspectionModel
             arr.Reverse();
             DirtyList.PushRange(arr.ToArray());
             // A running pass keeps popping until the stack is empty, so rows pushed now are meant
-            // to be taken by that same pass.
-            if (!bw.IsBusy)
+            // to be taken by that same pass; a pass that has already found the stack empty starts
+            // another when it completes.
+            lock (bw)
             {
-                bw.RunWorkerAsync();
+                if (!bw.IsBusy)
+                {
+                    bw.RunWorkerAsync();
+                }
             }
         }
 
@@ -175,6 +179,13 @@ namespace GarvaRo.TFSBuildInspectionModel
 
         void  bw_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            lock (bw)
+            {
+                if (!DirtyList.IsEmpty && !bw.IsBusy)
+                {
+                    bw.RunWorkerAsync();
+                }
+            }
         }
 
         /// <summary>

@@ -39,9 +39,10 @@ namespace GarvaRo.TFSBuildInspectionModel
           }
           else if (objNotifySynchronization != null && objNotifySynchronization.InvokeRequired)
           {
-            // WinForms-style targets get the original arguments, queued asynchronously.
+            // WinForms-style targets are queued asynchronously too, so they also get Reset.
             objNotifySynchronization.BeginInvoke(
-              (Action) (() => ((NotifyCollectionChangedEventHandler) handler).Invoke(this, e)), null);
+              (Action) (() => ((NotifyCollectionChangedEventHandler) handler).Invoke(this,
+                  new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))), null);
             continue;
           }
 
