@@ -32,12 +32,9 @@ namespace GarvaRo.BuildInspectorVSPackage
             BaseHierarchyNode selectedNode = data.Where((Microsoft.TeamFoundation.Common.BaseHierarchyNode z1) => (object)z1 != null && z1.Name == row.BuildDefinitionName).FirstOrDefault();
             if (selectedNode != null)
             {
-                // The synchronous search in InvokeAction may already have added this row; the
-                // node added first is kept.
-                if (!RowUIMap.ContainsKey(row))
-                {
-                    RowUIMap.TryAdd(row, selectedNode);
-                }
+                // The synchronous search in InvokeAction may already have added this row; TryAdd
+                // keeps the node added first.
+                RowUIMap.TryAdd(row, selectedNode);
                 if (MethodName == "Select")
                 {
                     selectedNode.Select();
