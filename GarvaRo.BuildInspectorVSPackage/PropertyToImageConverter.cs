@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel.Design;
-using System.Data;
 using System.Diagnostics.CodeAnalysis;
 using System.Globalization;
 using System.IO;
