@@ -26,10 +26,10 @@ namespace GarvaRo.BuildInspectorVSPackage
         {
             var row = (ar.AsyncState as List<object>)[1] as BuildDefinitionRow;
             var MethodName = (ar.AsyncState as List<object>)[2] as string;
-            var refreshedNode = ((ar.AsyncState as List<object>)[0] as BaseHierarchyNode);
+            var refreshedNode = (ar.AsyncState as List<object>)[0] as BaseHierarchyNode;
             List<BaseHierarchyNode> data = refreshedNode.GetChildNodesRecursively<BaseHierarchyNode>();
             // Takes the first node named exactly as the definition.
-            BaseHierarchyNode selectedNode = data.Where((Microsoft.TeamFoundation.Common.BaseHierarchyNode z1) => (object)z1 != null && z1.Name == row.BuildDefinitionName).FirstOrDefault();
+            BaseHierarchyNode selectedNode = data.Where(node => node != null && node.Name == row.BuildDefinitionName).FirstOrDefault();
             if (selectedNode != null)
             {
                 // The synchronous search in InvokeAction may already have added this row; TryAdd
@@ -46,7 +46,6 @@ namespace GarvaRo.BuildInspectorVSPackage
                     selectedNode.ParentHierarchy.CallMethod(MethodName, selectedNode);
                 }
             }
-            return;
         }
 
 
@@ -69,7 +68,7 @@ namespace GarvaRo.BuildInspectorVSPackage
                 {
 
                     teamExplorer.RefreshTeamExplorerView();
-                    var set = teamExplorer.QuerySetCurrentServerAndProject(row.Parent.BuildServer.TeamFoundationServer.Uri.ToString(), row.TeamProject, row.Parent.VersionControlServer.GetTeamProject(row.TeamProject).ArtifactUri.ToString());
+                    teamExplorer.QuerySetCurrentServerAndProject(row.Parent.BuildServer.TeamFoundationServer.Uri.ToString(), row.TeamProject, row.Parent.VersionControlServer.GetTeamProject(row.TeamProject).ArtifactUri.ToString());
                     teamExplorer.SetCurrentServerAndProject(row.Parent.BuildServer.TeamFoundationServer.Uri.ToString(), row.TeamProject, row.Parent.VersionControlServer.GetTeamProject(row.TeamProject).ArtifactUri.ToString());
                     var packageTeamExplorerTeamProjectNode = teamExplorer.GetTeamProjectNode(row.TeamProject);
                     if (packageTeamExplorerTeamProjectNode == null)
@@ -78,9 +77,9 @@ namespace GarvaRo.BuildInspectorVSPackage
                     // The refresh runs asynchronously and its callback performs the action; the
                     // search that follows only fills the cache and returns a node, without
                     // selecting it.
-                    var res = packageTeamExplorerRootNode.BeginRefresh(new System.AsyncCallback(RefreshCallBack), new List<object>() { packageTeamExplorerTeamProjectNode, row, MethodName }); 
+                    packageTeamExplorerRootNode.BeginRefresh(new System.AsyncCallback(RefreshCallBack), new List<object>() { packageTeamExplorerTeamProjectNode, row, MethodName }); 
                     List<BaseHierarchyNode> data = packageTeamExplorerRootNode.GetChildNodesRecursively<BaseHierarchyNode>();
-                    BaseHierarchyNode selectedNode = data.Where(z1 => (object)z1 != null && z1.Name == row.BuildDefinitionName).FirstOrDefault();
+                    BaseHierarchyNode selectedNode = data.Where(node => node != null && node.Name == row.BuildDefinitionName).FirstOrDefault();
                     if (selectedNode != null)
                     {
                         RowUIMap.TryAdd(row, selectedNode);

@@ -129,22 +129,22 @@ namespace GarvaRo.BuildInspectorVSPackage
             this.dataGrid2.ItemsSource = viewAgent;
 
 
-            // Initial the IDTE;
+            // Get the DTE
 
             EnvDTE.IVsExtensibility ext = Microsoft.VisualStudio.Shell.Package.GetGlobalService(typeof(EnvDTE.IVsExtensibility)) as EnvDTE.IVsExtensibility;
             EnvDTE.DTE dte = ext.GetGlobalsObject(null).DTE;
             // The Team Foundation extension object is used through dynamic, so its members are
             // resolved only at run time; a missing member throws here rather than at compile time.
-            dynamic alaki2 = dte.GetObject("Microsoft.VisualStudio.TeamFoundation.TeamFoundationServerExt");
+            dynamic tfsExt = dte.GetObject("Microsoft.VisualStudio.TeamFoundation.TeamFoundationServerExt");
             // When a project context is already active as the window opens, the handler is run
             // once by hand, because ProjectContextChanged fires only on later changes.
-            if (!string.IsNullOrEmpty(alaki2.ActiveProjectContext.DomainUri))
+            if (!string.IsNullOrEmpty(tfsExt.ActiveProjectContext.DomainUri))
             {
-                TfsExt_ProjectContextChanged(alaki2, null);
+                TfsExt_ProjectContextChanged(tfsExt, null);
             }
             // The handler is attached after the first manual call, so the initial context is not
             // loaded twice.
-            alaki2.ProjectContextChanged += (EventHandler)this.TfsExt_ProjectContextChanged;
+            tfsExt.ProjectContextChanged += (EventHandler)this.TfsExt_ProjectContextChanged;
 
             this.dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             // The agents are refreshed every 15 seconds through dispatcherTimer_Tick; the timer
@@ -651,11 +651,11 @@ namespace GarvaRo.BuildInspectorVSPackage
 
         private void includeButton_Click(object sender, RoutedEventArgs e)
         {
-            GarvaRo.BuildInspectorVSPackage.Inspector.BuildDefinitionSelectionWindow BDSW =
+            GarvaRo.BuildInspectorVSPackage.Inspector.BuildDefinitionSelectionWindow selectionWindow =
                 new Inspector.BuildDefinitionSelectionWindow(this.BDC);
             // ShowDialog blocks until the selection window closes; that window works on the same
             // BDC instance, so any inclusions it makes show in this grid.
-            BDSW.ShowDialog();
+            selectionWindow.ShowDialog();
 
 
         }
