@@ -131,14 +131,14 @@ namespace GarvaRo.TFSBuildInspectionModel
             AsyncRefresh(Items.ToList());
         }
 
-        public void Exclude(List<BuildDefinitionRow> NutralRows)
+        public void Exclude(List<BuildDefinitionRow> rows)
         {
-            foreach (BuildDefinitionRow item in NutralRows.Where(r=>r.Visible)) item.Exclude();
+            foreach (BuildDefinitionRow item in rows.Where(r=>r.Visible)) item.Exclude();
         }
 
-        public void Include(List<BuildDefinitionRow> NutralRows)
+        public void Include(List<BuildDefinitionRow> rows)
         {
-            foreach (BuildDefinitionRow item in NutralRows.Where(r => !r.Visible)) item.Include();
+            foreach (BuildDefinitionRow item in rows.Where(r => !r.Visible)) item.Include();
         }
 
         public void CancelRefresh()
@@ -218,8 +218,7 @@ namespace GarvaRo.TFSBuildInspectionModel
                     // holds one controller per queued build, so duplicates are possible.
                     if (BuildServer.BuildServerVersion == BuildServerVersion.V3)
                     {
-                        IQueuedBuildSpec spec;
-                        spec = BuildServer.CreateBuildQueueSpec(Items.Select(r => r.BuildDefinitionUri));
+                        IQueuedBuildSpec spec = BuildServer.CreateBuildQueueSpec(Items.Select(r => r.BuildDefinitionUri));
                         AllBuildInQueue = BuildServer.QueryQueuedBuilds(spec).QueuedBuilds;
                         IBuildAgentSpec aSpec = BuildServer.CreateBuildAgentSpec();
                         Agents = BuildServer.QueryBuildAgents(aSpec).Agents;

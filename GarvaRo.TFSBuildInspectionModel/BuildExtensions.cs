@@ -65,10 +65,7 @@ namespace GarvaRo.TFSBuildInspectionModel
                 IBuildQueryResult result = buildDefinition.BuildServer.QueryBuilds(allBuildsSpec);
 
                 // Newest by start time; returns null when the definition has no builds.
-                IBuildDetail latestBuild = result.Builds.Select(b => b).OrderBy(b => b.StartTime).LastOrDefault();
-                if (latestBuild != null)
-                    return latestBuild;
-                return null;
+                return result.Builds.OrderBy(b => b.StartTime).LastOrDefault();
             }
         }
 
@@ -91,10 +88,7 @@ namespace GarvaRo.TFSBuildInspectionModel
 
                 // Status is rechecked after the query that already filtered on it, so only
                 // succeeded builds are returned.
-                IBuildDetail latestSuccessfulBuild = result.Builds.Where(b => b.Status==BuildStatus.Succeeded).OrderBy(b => b.StartTime).LastOrDefault();
-                if (latestSuccessfulBuild != null)
-                    return latestSuccessfulBuild;
-                return null;
+                return result.Builds.Where(b => b.Status==BuildStatus.Succeeded).OrderBy(b => b.StartTime).LastOrDefault();
             }
         }
     }

@@ -21,26 +21,26 @@ namespace GarvaRo.TFSBuildInspectionModel
       {
         foreach (var handler in eventHandler.GetInvocationList())
         {
-          var objSafeObservableCollection = handler.Target as DispatcherObject;
-          var objNotifySynchronization    = handler.Target as ISynchronizeInvoke;
-          if (objSafeObservableCollection != null)
+          var dispatcherObject = handler.Target as DispatcherObject;
+          var synchronizeInvoke = handler.Target as ISynchronizeInvoke;
+          if (dispatcherObject != null)
           {
-            var objDispatcher = objSafeObservableCollection.Dispatcher;
-            if (objDispatcher != null && !objDispatcher.CheckAccess())
+            var dispatcher = dispatcherObject.Dispatcher;
+            if (dispatcher != null && !dispatcher.CheckAccess())
             {
               // A queued listener gets Reset instead of e and must re-read the whole collection,
               // because it may run after further changes.
-              objDispatcher.BeginInvoke( 
+              dispatcher.BeginInvoke( 
                 (Action) (() => ((NotifyCollectionChangedEventHandler) handler).Invoke(this, 
                     new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))),
                 DispatcherPriority.DataBind);
               continue;
             }
           }
-          else if (objNotifySynchronization != null && objNotifySynchronization.InvokeRequired)
+          else if (synchronizeInvoke != null && synchronizeInvoke.InvokeRequired)
           {
             // WinForms-style targets are queued asynchronously too, so they also get Reset.
-            objNotifySynchronization.BeginInvoke(
+            synchronizeInvoke.BeginInvoke(
               (Action) (() => ((NotifyCollectionChangedEventHandler) handler).Invoke(this,
                   new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))), null);
             continue;
