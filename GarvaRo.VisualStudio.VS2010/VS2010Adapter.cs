@@ -44,18 +44,18 @@ namespace GarvaRo.VisualStudio
         public void QueueNewBuild(Uri BuildDefinitionUri) {
             // FirstOrDefault yields null when no definition matches the URI, and that null is
             // passed straight to QueueBuild.
-            var Defination = BuildServer.QueryBuildDefinitionsByUri(new[] { BuildDefinitionUri })
+            var buildDefinition = BuildServer.QueryBuildDefinitionsByUri(new[] { BuildDefinitionUri })
                 .FirstOrDefault();
-            BuildServer.QueueBuild(Defination);
+            BuildServer.QueueBuild(buildDefinition);
         }
 
         public void OpenBuildExplorer(string teamProject, string buildDefinitionName)
         {
-            IVsTeamFoundationBuild reportingService = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
+            IVsTeamFoundationBuild teamFoundationBuild = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
 
             // A null third argument and the default DateFilter leave those completed-view filters
             // unset.
-            reportingService.BuildExplorer.CompletedView.Show(teamProject, buildDefinitionName, null, default(DateFilter));
+            teamFoundationBuild.BuildExplorer.CompletedView.Show(teamProject, buildDefinitionName, null, default(DateFilter));
         }
 
         public void FindInTeamExplorer(string teamProject, string buildDefinitionName) {
@@ -74,18 +74,18 @@ namespace GarvaRo.VisualStudio
         }
 
         public void EditBuildDefinition(Uri buildDefinitionUri) {
-            IVsTeamFoundationBuild reportingService = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
-            reportingService.DefinitionManager.OpenDefinition(buildDefinitionUri);
+            IVsTeamFoundationBuild teamFoundationBuild = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
+            teamFoundationBuild.DefinitionManager.OpenDefinition(buildDefinitionUri);
         }
 
         public void OpenBuildDetail(Uri buildUri) {
-            IVsTeamFoundationBuild reportingService = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
-            reportingService.DetailsManager.OpenBuild(buildUri);
+            IVsTeamFoundationBuild teamFoundationBuild = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
+            teamFoundationBuild.DetailsManager.OpenBuild(buildUri);
         }
 
         public void ShowControllerManager() {
-            IVsTeamFoundationBuild reportingService = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
-            reportingService.ControllerManager.Show();
+            IVsTeamFoundationBuild teamFoundationBuild = (IVsTeamFoundationBuild)ServiceProvider.GlobalProvider.GetService(typeof(IVsTeamFoundationBuild));
+            teamFoundationBuild.ControllerManager.Show();
         }
     }
 }

@@ -42,8 +42,8 @@ namespace GarvaRo.VisualStudio {
         }
 
         public void OpenBuildExplorer(string teamProject, string buildDefinitionName) {
-            var buildExplorer = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
-            buildExplorer.BuildExplorer.CompletedView.Show(teamProject, buildDefinitionName, null, Microsoft.TeamFoundation.Build.Controls.DateFilter.AnyDate);
+            var teamFoundationBuild = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
+            teamFoundationBuild.BuildExplorer.CompletedView.Show(teamProject, buildDefinitionName, null, Microsoft.TeamFoundation.Build.Controls.DateFilter.AnyDate);
         }
         public void FindInTeamExplorer(string teamProject, string buildDefinitionName) {
             var tfsContextMgr = (ITeamFoundationContextManager)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(ITeamFoundationContextManager));
@@ -62,16 +62,16 @@ namespace GarvaRo.VisualStudio {
             var buildsPageExt = (Microsoft.TeamFoundation.Build.Controls.Extensibility.IBuildsPageExt)teamExplorer.CurrentPage.GetExtensibilityService(typeof(Microsoft.TeamFoundation.Build.Controls.Extensibility.IBuildsPageExt));
         }
         public void EditBuildDefinition(Uri buildDefinitionUri) {
-            var buildForm = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
-            buildForm.DefinitionManager.OpenDefinition(buildDefinitionUri);
+            var teamFoundationBuild = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
+            teamFoundationBuild.DefinitionManager.OpenDefinition(buildDefinitionUri);
         }
         public void OpenBuildDetail(Uri buildUri) {
-            var buildForm = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
-            buildForm.DetailsManager.OpenBuild(buildUri);
+            var teamFoundationBuild = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
+            teamFoundationBuild.DetailsManager.OpenBuild(buildUri);
         }
         public void ShowControllerManager() {
-            var buildForm = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
-            buildForm.ControllerManager.Show();
+            var teamFoundationBuild = (Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild)Microsoft.VisualStudio.Shell.ServiceProvider.GlobalProvider.GetService(typeof(Microsoft.VisualStudio.TeamFoundation.Build.IVsTeamFoundationBuild));
+            teamFoundationBuild.ControllerManager.Show();
         }
     }
 }
